@@ -124,10 +124,10 @@ namespace KineticaRT.Controls
 
                     // Add new root node
 				    ExtNode rootNode = new ExtNode( rootObject.GetType().ToString(), rootObject );
+				    treeView.Nodes.Add( rootNode );
                     // The root node is never passed to Connect, so its label does not follow
                     // property changes.
                     rootNode.AddChildren();
-				    treeView.Nodes.Add( rootNode );
                 }
 			}
 
@@ -347,6 +347,9 @@ namespace KineticaRT.Controls
         public void DropDownControl( Control control )
         {
             this.Controls.Add( control );
+            // An editor's control may come docked (Mono's ColorEditor fills), which would lay it
+            // under the tree. It is placed and sized here instead.
+            control.Dock = DockStyle.None;
             control.Location = new System.Drawing.Point( this.treeView.Width, 0 );
             OnResize( EventArgs.Empty );
         }
