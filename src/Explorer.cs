@@ -330,7 +330,7 @@ namespace KineticaRT.Controls
             // so we should only respond to those types that are appropriate.
             // Namely the IWindowsFormsEditorService.
             if( serviceType == typeof( IWindowsFormsEditorService ) )
-                return (IWindowsFormsEditorService) this;
+                return this;
 
             // The editor will then create an instance of the stand-alone form
             // if it needs to, or it may need to display a drop-down control.
