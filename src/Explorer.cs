@@ -118,6 +118,9 @@ namespace KineticaRT.Controls
 				if( rootObject != value )
 				{
 					rootObject = value;
+                    // Collapsing first lets OnTreeAfterCollapse unhook the old nodes'
+                    // PropertyChanged handlers from runtime objects.
+                    treeView.CollapseAll();
                     // Remove all the tree nodes
                     while( treeView.Nodes.Count > 0 )
                         treeView.Nodes.RemoveAt( 0 );

@@ -67,7 +67,10 @@ namespace KineticaRT.Controls.Tests
 			explorer.RootObject = root;
 			Assert.Same( before, Root );
 
+			Root.Expand();
+			Motors.Expand();
 			explorer.RootObject = new ArrayList { motor };
+			Assert.Equal( 0, Handlers( motor ) );
 			Assert.Equal( "System.Collections.ArrayList", Root.Text );
 			Assert.Equal( "KineticaRT.Object (False)", Root.Nodes.Cast<TreeNode>().Single().Text );
 		}
